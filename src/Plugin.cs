@@ -107,7 +107,7 @@ public class Plugin : BaseUnityPlugin
                 Logger.LogInfo(
                     "Deactivated: " +
                     effectObject.name +
-                    $" (ID: " +
+                    " (ID: " +
                     $"{effectObject.GetInstanceID()})"
                 );
             }
@@ -116,7 +116,7 @@ public class Plugin : BaseUnityPlugin
         Logger.LogInfo(
             "Interior suppression active. " +
             $"Tracking {EffectObjectIDs.Count} " +
-            $"EffectObjects; " +
+            "EffectObjects; " +
             $"deactivated {deactivatedCount}."
         );
     }
